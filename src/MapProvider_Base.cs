@@ -103,7 +103,7 @@ namespace Welririx.GIS
 
             // The temporary image goes under cache/dataset/zoom, named row_col; the provider adds
             // the extension when it writes the file.
-            String sAbsoluteTileImagePath = String.Format(@"{0}\{1}\{2}\", this.TileCacheDirectory, p_sDataset, this.ZoomLevel);
+            String sAbsoluteTileImagePath = Path.Combine(this.TileCacheDirectory, p_sDataset, this.ZoomLevel.ToString());
             if (!Directory.Exists(sAbsoluteTileImagePath))
                 Directory.CreateDirectory(sAbsoluteTileImagePath);
             sAbsoluteTileImagePath = Path.Combine(sAbsoluteTileImagePath, String.Format("{0}_{1}", p_iRow, p_iCol));
@@ -296,9 +296,8 @@ namespace Welririx.GIS
 
         protected void CreateFileDirectory(string p_sFilePath)
         {
-            // Keeps everything up to and including the last backslash; with no backslash the path
-            // is empty.
-            string sPath = p_sFilePath.Substring(0, p_sFilePath.LastIndexOf(@"\") + 1);
+            // Keeps everything up to and including the last directory separator.
+            string sPath = p_sFilePath.Substring(0, p_sFilePath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             if (Directory.Exists(sPath) == false)
             {
                 Directory.CreateDirectory(sPath);
@@ -314,8 +313,9 @@ namespace Welririx.GIS
                 if (this.TileExtension == "")
                 {
                     string sExtension = "gif";
+                    p_sImageFilePath = Path.GetFileName(p_sImageFilePath);
                     int iPos = p_sImageFilePath.LastIndexOf('.');
-                    // A dot at position 0 or no dot at all leaves the default gif.
+                    // A dot at position 0 of the file name or no dot in it leaves the default gif.
                     if (iPos > 0)
                     {
                         sExtension = p_sImageFilePath.Substring(iPos + 1);
@@ -335,6 +335,10 @@ namespace Welririx.GIS
         
         protected virtual T OnGet<T>(string name)
         {
+            if ((name == "TileCacheDirectory") && (this.TileCacheDirectory is T oValue))
+            {
+                return oValue;
+            }
             return default(T);
         }
 

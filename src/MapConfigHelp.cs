@@ -1,0 +1,6 @@
+namespace Welririx.GIS
+{
+    public class MapConfigHelp
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Welririx.GIS
+{
+    public enum MapResultSeverity
+    {
+        Success,
+        Warning,
+        Fail
+    }
+}
