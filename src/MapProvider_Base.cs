@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
 using System.Drawing;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
 
 namespace Welririx.GIS
 {
@@ -292,6 +295,88 @@ namespace Welririx.GIS
             }
 
             return oResult;
+        }
+
+        // Gets an image from a map server; an answer that is not an image fails with the server's text.
+        protected MapResult DownloadImage(HttpClient p_oHttpClient, string p_sUrl, out byte[] p_oImage)
+        {
+            p_oImage = null;
+            try
+            {
+                using (HttpResponseMessage oResponse = p_oHttpClient.GetAsync(p_sUrl).Result)
+                {
+                    byte[] oBody = oResponse.Content.ReadAsByteArrayAsync().Result;
+                    if (String.Format("{0}", oResponse.Content.Headers.ContentType).StartsWith("image/"))
+                    {
+                        p_oImage = oBody;
+                        return new MapResult();
+                    }
+                    return MapUtils.GetErrorResult(p_sUrl, Encoding.UTF8.GetString(oBody));
+                }
+            }
+            catch (System.Exception ex)
+            {
+                return MapUtils.GetErrorResult("DownloadImage", ex.Message);
+            }
+        }
+
+        // Writes a map server's image to the path, with the tile extension added when the path has
+        // none, through CopyTileImage so that EmptyTileSize holds.
+        protected MapResult SaveImage(HttpClient p_oHttpClient, string p_sUrl, string p_sPath, bool p_bCreateDirectory)
+        {
+            byte[] oImage;
+            MapResult oResult = this.DownloadImage(p_oHttpClient, p_sUrl, out oImage);
+            if (oResult.IsSuccess)
+            {
+                string sTempPath = Path.GetTempFileName();
+                File.WriteAllBytes(sTempPath, oImage);
+                if (!Path.HasExtension(p_sPath))
+                {
+                    p_sPath = String.Format("{0}.{1}", p_sPath, this.TileExtension);
+                }
+                oResult = this.CopyTileImage(sTempPath, p_sPath, p_bCreateDirectory);
+                File.Delete(sTempPath);
+            }
+            return oResult;
+        }
+
+        protected MapResult DownloadText(HttpClient p_oHttpClient, string p_sUrl, ref string p_sText)
+        {
+            try
+            {
+                p_sText = p_oHttpClient.GetStringAsync(p_sUrl).Result;
+            }
+            catch (System.Exception ex)
+            {
+                return MapUtils.GetErrorResult("DownloadText", ex.Message);
+            }
+            return new MapResult();
+        }
+
+        // Stacks the images top to bottom into one image at the path.
+        protected MapResult StackImages(List<byte[]> p_oImages, string p_sPath)
+        {
+            try
+            {
+                List<Image> oImages = p_oImages.ConvertAll(o => Image.FromStream(new MemoryStream(o)));
+                using (Bitmap oStack = new Bitmap(oImages.Max(o => o.Width), oImages.Sum(o => o.Height)))
+                using (Graphics g = Graphics.FromImage(oStack))
+                {
+                    int iTop = 0;
+                    foreach (Image oImage in oImages)
+                    {
+                        g.DrawImage(oImage, 0, iTop, oImage.Width, oImage.Height);
+                        iTop += oImage.Height;
+                        oImage.Dispose();
+                    }
+                    oStack.Save(p_sPath);
+                }
+            }
+            catch (System.Exception ex)
+            {
+                return MapUtils.GetErrorResult("StackImages", ex.Message);
+            }
+            return new MapResult();
         }
 
         protected void CreateFileDirectory(string p_sFilePath)
