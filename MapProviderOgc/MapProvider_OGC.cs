@@ -7,8 +7,7 @@ using System.Xml.Linq;
 namespace Welririx.GIS
 {
     /// <summary>
-    /// WMS 1.1.1 client: GetMap for images and tiles, GetLegendGraphic for legends and
-    /// GetFeatureInfo for features.
+    /// WMS 1.1.1 client: GetMap, GetLegendGraphic and GetFeatureInfo.
     /// </summary>
     public class MapProvider_OGC : MapProvider_Base
     {

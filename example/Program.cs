@@ -4,7 +4,6 @@ using System.Xml.Linq;
 
 namespace Welririx.GIS.Example
 {
-    // dotnet run --project example -- <config.xml> <outDir> <dataset>...
     public static class Program
     {
         public static void Main(string[] args)

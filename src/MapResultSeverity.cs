@@ -3,7 +3,6 @@ namespace Welririx.GIS
     public enum MapResultSeverity
     {
         Success,
-        Warning,
         Fail
     }
 }

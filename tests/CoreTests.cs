@@ -1,4 +1,3 @@
-using System;
 using Welririx.GIS;
 
 public class CoreTests

@@ -64,7 +64,7 @@ public class OgcTests
     public void GetFeaturesBringsBackServerAnswer()
     {
         IMapProvider oProvider = Fixture.Create(Config, out string sDir);
-        string sQuery = "QUERY_LAYERS=roads,rivers&BBOX=0,0,40,20&WIDTH=400&HEIGHT=200&X=12&Y=34";
+        string sQuery = "QUERY_LAYERS=roads,rivers&X=12&Y=34";
         Assert.True(oProvider.GetFeatures(ref sQuery).IsSuccess);
         Assert.Equal("roads: feature at X=12 Y=34\nrivers: feature at X=12 Y=34", sQuery);
     }
