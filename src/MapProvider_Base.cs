@@ -311,7 +311,7 @@ namespace Welririx.GIS
                         p_oImage = oBody;
                         return new MapResult();
                     }
-                    return MapUtils.GetErrorResult(p_sUrl, Encoding.UTF8.GetString(oBody));
+                    return MapUtils.GetErrorResult("DownloadImage", Encoding.UTF8.GetString(oBody));
                 }
             }
             catch (System.Exception ex)
