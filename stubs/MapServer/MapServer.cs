@@ -1,6 +1,5 @@
 // Stand-in for the map servers that the providers talk to (a WMS server and an ArcGIS Server map
-// service). It is no renderer: each
-// layer that it is started with is drawn as a flat band in a colour of its own.
+// service). It is no renderer: each layer that it is started with is a flat band of its own colour.
 using System;
 using System.Collections.Specialized;
 using System.Drawing;
