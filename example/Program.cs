@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Xml.Linq;
 
 namespace Welririx.GIS.Example
 {
@@ -32,7 +31,7 @@ namespace Welririx.GIS.Example
 
             // The query is in the dialect of the provider that the factory chose.
             string sLayers = String.Join(",", sDatasets);
-            string sQuery = (XDocument.Load(args[0]).Root.Attribute("wms") != null)
+            string sQuery = (oProvider.GetType().Name == "MapProvider_OGC")
                 ? String.Format("QUERY_LAYERS={0}&BBOX=0,0,40,20&WIDTH=400&HEIGHT=200&X=200&Y=100", sLayers)
                 : String.Format("geometry=20,10&layers=all:{0}&mapExtent=0,0,40,20&imageDisplay=400,200,96&tolerance=2", sLayers);
             Print("GetFeatures", oProvider.GetFeatures(ref sQuery));
