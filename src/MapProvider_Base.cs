@@ -146,7 +146,7 @@ namespace Welririx.GIS
                                 if (!Directory.Exists(sCacheDir)) Directory.CreateDirectory(sCacheDir);
                                 String sCachePath = Path.Combine(sCacheDir, sCacheName);
                                 
-                                oTargetImage.Save(sCachePath);
+                                oTargetImage.Save(sCachePath, oCroppedImage.RawFormat);
                             }
                         }
                     }
