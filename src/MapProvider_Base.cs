@@ -254,9 +254,9 @@ namespace Welririx.GIS
         }
         #region Copied MapObject map provider
 
-        protected void CopyTileImage(string p_sSource, string p_sDestination)
+        protected MapResult CopyTileImage(string p_sSource, string p_sDestination)
         {
-            CopyTileImage(p_sSource, p_sDestination, false);
+            return CopyTileImage(p_sSource, p_sDestination, false);
         }
 
         protected MapResult CopyTileImage(string p_sSource, string p_sDestination,bool p_bCreateDirectory)
