@@ -381,8 +381,8 @@ namespace Welririx.GIS
 
         protected void CreateFileDirectory(string p_sFilePath)
         {
-            // Keeps everything up to and including the last directory separator.
-            string sPath = p_sFilePath.Substring(0, p_sFilePath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+            // The folder of the full path, so a bare file name gives the current folder.
+            string sPath = Path.GetDirectoryName(Path.GetFullPath(p_sFilePath));
             if (Directory.Exists(sPath) == false)
             {
                 Directory.CreateDirectory(sPath);
