@@ -123,9 +123,9 @@ namespace Welririx.GIS
                 String sGeneratedImagePath = String.Format("{0}.{1}", sAbsoluteTileImagePath, this.TileExtension);
                 using (Image oCroppedImage = Image.FromFile(sGeneratedImagePath))
                 {
-                    // Source and destination rectangles are passed in swapped order to DrawImage,
-                    // so the offset one is the destination inside a tile-sized bitmap.
-                    Rectangle srcRect = new Rectangle(0, 0, p_TileSize, p_TileSize);
+                    // Each tile is drawn from its offset in the block into the whole of a
+                    // tile-sized bitmap.
+                    Rectangle destRect = new Rectangle(0, 0, p_TileSize, p_TileSize);
                     int iNoOfTilesPerRow = iNoOfTilesPerColRow;
                     using (Bitmap oTargetImage = new Bitmap(p_TileSize, p_TileSize))
                     using (Graphics g = Graphics.FromImage(oTargetImage))
@@ -134,11 +134,11 @@ namespace Welririx.GIS
                         {
                             for (int col = 0; col < iNoOfTilesPerRow; col++)
                             {
-                                Rectangle destRect = new Rectangle(col * p_TileSize + iBufferSize, row * p_TileSize + iBufferSize, p_TileSize, p_TileSize);
+                                Rectangle srcRect = new Rectangle(col * p_TileSize + iBufferSize, row * p_TileSize + iBufferSize, p_TileSize, p_TileSize);
                                 // The single target bitmap is reused for every tile, so it is
                                 // cleared before each draw.
                                 g.Clear(Color.Transparent);
-                                g.DrawImage(oCroppedImage, srcRect, destRect, GraphicsUnit.Pixel);
+                                g.DrawImage(oCroppedImage, destRect, srcRect, GraphicsUnit.Pixel);
 
                                 String sCacheDir = MapUtils.GetTileImageDirectory
                                     (this.TileCacheDirectory, p_sDataset, this.ZoomLevel, p_iRow + row, p_iCol + col);
