@@ -98,7 +98,6 @@ namespace Welririx.GIS
             // Tiles are cut from a square block, so a count that is not a perfect square is
             // truncated; 9 gives 3 per side, 8 gives 2 and only 4 tiles are written.
             int iNoOfTilesPerColRow = (int)Math.Sqrt(p_iNoOfTilesInImage);
-            int iBufferSize = p_BufferSize; //This is the buffer size arounf the actual tile image.
             // With 256-pixel tiles and 3 per side, the block is 768 by 768 before the buffer is
             // added on each edge.
             int iCroppedImageWidth = p_TileSize * iNoOfTilesPerColRow; //i.e. 768 (256 TimeS 3)
@@ -113,8 +112,8 @@ namespace Welririx.GIS
 
             // The requested image is the block plus the buffer on every side, e.g. 768 + 2 * 32 =
             // 832 pixels wide and high.
-            oResult = oResult + this.GenerateImage(new String[] { p_sDataset }, p_oImageExtent, iCroppedImageWidth + 2 * iBufferSize,
-                iCroppedImageHeight + 2 * iBufferSize, sAbsoluteTileImagePath);
+            oResult = oResult + this.GenerateImage(new String[] { p_sDataset }, p_oImageExtent, iCroppedImageWidth + 2 * p_BufferSize,
+                iCroppedImageHeight + 2 * p_BufferSize, sAbsoluteTileImagePath);
             // Code 600 marks an image the provider skipped, so there is no file to load or cut.
             if ((oResult.IsSuccess ) && (oResult.Code != 600))
             {
@@ -126,15 +125,14 @@ namespace Welririx.GIS
                     // Each tile is drawn from its offset in the block into the whole of a
                     // tile-sized bitmap.
                     Rectangle destRect = new Rectangle(0, 0, p_TileSize, p_TileSize);
-                    int iNoOfTilesPerRow = iNoOfTilesPerColRow;
                     using (Bitmap oTargetImage = new Bitmap(p_TileSize, p_TileSize))
                     using (Graphics g = Graphics.FromImage(oTargetImage))
                     {
-                        for (int row = 0; row < iNoOfTilesPerRow; row++)
+                        for (int row = 0; row < iNoOfTilesPerColRow; row++)
                         {
-                            for (int col = 0; col < iNoOfTilesPerRow; col++)
+                            for (int col = 0; col < iNoOfTilesPerColRow; col++)
                             {
-                                Rectangle srcRect = new Rectangle(col * p_TileSize + iBufferSize, row * p_TileSize + iBufferSize, p_TileSize, p_TileSize);
+                                Rectangle srcRect = new Rectangle(col * p_TileSize + p_BufferSize, row * p_TileSize + p_BufferSize, p_TileSize, p_TileSize);
                                 // The single target bitmap is reused for every tile, so it is
                                 // cleared before each draw.
                                 g.Clear(Color.Transparent);
